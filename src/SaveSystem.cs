@@ -1,0 +1,51 @@
+using System.IO;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
+using UnityEngine;
+
+public class SaveSystem
+{
+    public static void SavePlayer (Player player)
+    {
+        BinaryFormatter formatter = new BinaryFormatter();
+        string path = "C:/Users/Public/VelraRix/player.rzz";
+        FileStream stream = new FileStream(path, FileMode.Create);
+
+        PlayerData data = new PlayerData(player);
+
+        formatter.Serialize(stream, data);
+        stream.Close();
+    }
+
+    public static PlayerData LoadPlayer ()
+    {
+        string path = "C:/Users/Public/VelraRix/player.rzz";
+        if (File.Exists(path))
+        {
+            BinaryFormatter formatter = new BinaryFormatter();
+            formatter.Binder = new PlayerDataBinder();
+            FileStream stream = new FileStream(path, FileMode.Open);
+
+            PlayerData data = formatter.Deserialize(stream) as PlayerData;
+            stream.Close();
+
+            return data;
+        }
+        else
+        {
+            return null;
+        }
+    }
+
+    sealed class PlayerDataBinder : SerializationBinder
+    {
+        public override System.Type BindToType(string assemblyName, string typeName)
+        {
+            if (typeName == typeof(PlayerData).FullName)
+            {
+                return typeof(PlayerData);
+            }
+            throw new SerializationException("Unexpected type in save file: " + typeName);
+        }
+    }
+}
