@@ -11,7 +11,7 @@ public class Program
 {
     public static void Main()
     {
-        var (player, launcher, controls, game) = Scene(File.ReadAllLines(Path.Combine(AppContext.BaseDirectory, "launcher.settings")));
+        var (_, launcher, _, game) = Scene(File.ReadAllLines(Path.Combine(AppContext.BaseDirectory, "launcher.settings")));
         Task.Run(() =>
         {
             for (string name; (name = Console.ReadLine()?.Trim()) != null;)
