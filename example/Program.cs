@@ -1,6 +1,5 @@
-// The start, doing the engine's part: builds what the launcher's scene holds, wires the inspector fields, takes the
-// URLs and links from launcher.settings and runs the stand-in's frame loop until Application.Quit.
-// Each line typed names a button's method (StartDownload, WebSite, ..., Download, StartGame, DeleteGame).
+// The start: builds and wires the launcher's scene from launcher.settings and runs the frame loop until
+// Application.Quit; each line typed names the button's method to call.
 using System;
 using System.IO;
 using System.Threading.Tasks;

@@ -1,5 +1,4 @@
-// One test a job through the example's scene, each in a fresh install folder with the server's archives made there
-// and read through file:// URLs; then the save system's rules.
+// One test a job through the example's scene, in a fresh install folder reading the server's archives via file://
 using System;
 using System.IO;
 using System.IO.Compression;

@@ -1,6 +1,5 @@
-// Stand-in for the Unity engine (UnityEngine, UnityEngine.UI, UnityEngine.Networking): only the members the
-// launcher's scripts call, and Engine, a plain frame loop in place of Unity's player loop. Its screen is the console:
-// each Text change, each SetActive that changes a GameObject, and OpenURL, SetResolution and Quit are printed.
+// Stand-in for the Unity engine (UnityEngine, .UI, .Networking): the members the launcher's scripts call, and Engine,
+// a plain frame loop. Its screen is the console: Text and SetActive changes, OpenURL, SetResolution, Quit are printed.
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -120,8 +119,8 @@ namespace UnityEngine
         public HeaderAttribute(string header) { }
     }
 
-    // The engine's part: each frame runs the calls queued from outside (clicks), Start once for each enabled behaviour
-    // not yet started, Update for each enabled one, then steps the coroutines whose wait is over.
+    // Each frame: the queued clicks, Start once for each enabled behaviour, Update for each enabled one, then the
+    // coroutines whose wait is over.
     public static class Engine
     {
         public static List<MonoBehaviour> Behaviours = new List<MonoBehaviour>();
