@@ -59,9 +59,13 @@ public class LauncherTests : IDisposable
     [Fact]
     public void StartSavesTheFirstVersionAndComparesItWithTheServers()
     {
+        var (_, launcher, _, _) = Scene();
+        Engine.Run(() => launcher.Kb.text != null, 5);
+        Assert.NotNull(launcher.Kb.text);
+
         Directory.CreateDirectory(Root + "/Temp");
         ServerVersion("0.0.1");
-        var (_, launcher, _, _) = Scene();
+        (_, launcher, _, _) = Scene();
         Engine.Run(() => launcher.Button_Games.activeSelf, 10);
         Assert.Equal("0.0.1", SaveSystem.LoadPlayer().Version_Launcher);
         Assert.Equal(("0.0.1", "Current Version."), (launcher.Launcher_Version.text, launcher.Kb.text));
@@ -82,11 +86,15 @@ public class LauncherTests : IDisposable
         ServerVersion("0.0.2");
         Zip("UnityDll.zip", "version.txt", "UnityPlayer.dll");
         Zip("resS.zip", "version.txt", "sharedassets0.assets.resS");
-        Zip("VelraRix-Test.zip", "UnityDll.zip", "VelraRix-Test/UnityDll.zip");
-        Zip("VelraRix-Test.zip", "resS.zip", "VelraRix-Test/VelraRixProgram_Data/sharedassets0.assets.resS.zip");
         Script("DeleteFiles.bat");
         var (_, launcher, _, _) = Scene();
         Engine.Run(() => launcher.New_Version.activeSelf, 10);
+        launcher.StartDownload();
+        Engine.Run(() => launcher.Kb.text != null, 5);
+        Assert.False(launcher.Loading.gameObject.activeSelf);
+
+        Zip("VelraRix-Test.zip", "UnityDll.zip", "VelraRix-Test/UnityDll.zip");
+        Zip("VelraRix-Test.zip", "resS.zip", "VelraRix-Test/VelraRixProgram_Data/sharedassets0.assets.resS.zip");
         launcher.StartDownload();
         Engine.Run(() => false, 10);
 
@@ -138,9 +146,13 @@ public class LauncherTests : IDisposable
     [Fact]
     public void DownloadInstallsTheGame()
     {
+        var game = Scene().game;
+        game.Download();
+        Engine.Run(() => game.Download_Button.enabled, 5);
+        Assert.True(game.Download_Button.enabled);
+
         File.WriteAllText("game", "placeholder");
         Zip("SpiritSanctuary.zip", "game", "SpiritSanctuary/Spirit Sanctuary.exe");
-        var game = Scene().game;
         game.Download();
         Engine.Run(() => game.Play_Button.activeSelf && game.Delete_Button.activeSelf, 10);
         Assert.Equal(("Download Complete.", 1f, false), (game.Progress_Text.text, game.Progress_Bar.value, game.Download_Button.enabled));

@@ -111,6 +111,11 @@ public class Launcher : MonoBehaviour
     {
         UnityWebRequest versionRequest = UnityWebRequest.Get(Version_Url);
         yield return versionRequest.SendWebRequest();
+        if (versionRequest.error != null)
+        {
+            Kb.text = versionRequest.error;
+            yield break;
+        }
         using (var zipStream = new MemoryStream(versionRequest.downloadHandler.data))
         using (var zipArchive = new System.IO.Compression.ZipArchive(zipStream))
         {
@@ -151,6 +156,12 @@ public class Launcher : MonoBehaviour
         string temporaryFilePath = Path.Combine(Temp_Path, "VelraRix-Test.zip");
         www.downloadHandler = new DownloadHandlerFile(temporaryFilePath);
         yield return www.SendWebRequest();
+        if (www.error != null)
+        {
+            Loading.gameObject.SetActive(false);
+            Kb.text = www.error;
+            yield break;
+        }
         ZipFile.ExtractToDirectory(Temp_Path + "/VelraRix-Test.zip", Temp_Path);
         string RmTest_Path = Temp_Path + "/VelraRix-Test";
         string RmDll_Path = Temp_Path + "/VelraRix-Test/VelraRixProgram_Data";

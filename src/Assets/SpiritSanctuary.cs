@@ -50,6 +50,13 @@ public class SpiritSanctuary : MonoBehaviour
         string Path1 = "C:/Users/Public/VelraRix/SpiritSanctuary.zip";
         www.downloadHandler = new DownloadHandlerFile(Path1);
         yield return www.SendWebRequest();
+        if (www.error != null)
+        {
+            Download_Button.enabled = true;
+            Progress_Bar.value = Progress_Bar.maxValue;
+            Progress_Text.text = www.error;
+            yield break;
+        }
         ZipFile.ExtractToDirectory(Path1, "C:/Users/Public/VelraRix");
         File.Delete(Path1);
         Progress_Bar.value = Progress_Bar.maxValue;

@@ -233,11 +233,12 @@ namespace UnityEngine.Networking
     {
         static HttpClient client = new HttpClient();
         string url;
+        public string error;
         public DownloadHandler downloadHandler = new DownloadHandler();
 
         public static UnityWebRequest Get(string url) => new UnityWebRequest { url = url };
 
-        // yielded, the frame loop waits until it is done; a failed request is printed and hands nothing on
+        // yielded, the frame loop waits until it is done; a failed request is printed and sets error
         public Task SendWebRequest() => Task.Run(async () =>
         {
             try
@@ -247,7 +248,7 @@ namespace UnityEngine.Networking
             }
             catch (Exception e)
             {
-                Console.WriteLine("UnityWebRequest " + url + ": " + e.Message);
+                Console.WriteLine("UnityWebRequest " + url + ": " + (error = e.Message));
             }
         });
     }
