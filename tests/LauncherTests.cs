@@ -172,13 +172,13 @@ public class LauncherTests : IDisposable
     {
         File.WriteAllText(Game, "placeholder");
         var game = Scene().game;
-        game.Download_Button.gameObject.SetActive(false);
+        game.Download_Button.enabled = false;
         Engine.Run(() => game.Play_Button.activeSelf, 5);
         game.DeleteGame();
-        Engine.Run(() => game.Download_Button.gameObject.activeSelf, 5);
+        Engine.Run(() => game.Download_Button.enabled, 5);
         Assert.False(Directory.Exists(Root + "/SpiritSanctuary"));
         Assert.False(game.Play_Button.activeSelf || game.Delete_Button.activeSelf);
-        Assert.Equal((0f, "Current Version : "), (game.Progress_Bar.value, game.Progress_Text.text));
+        Assert.Equal((0f, "Current Version : ", true), (game.Progress_Bar.value, game.Progress_Text.text, game.Download_Button.enabled));
     }
 
     // the round trip is in the tests above

@@ -92,6 +92,7 @@ public class SpiritSanctuary : MonoBehaviour
         else
         {
             Download_Button.gameObject.SetActive(true);
+            Download_Button.enabled = true;
             Progress_Bar.value = 0;
             Progress_Text.text = "Current Version : ";
         }
