@@ -46,7 +46,7 @@ public class Launcher : MonoBehaviour
 
     public void AfterStart()
     {
-        StartCoroutine(ControlVerrsion());
+        StartCoroutine(ControlVersion());
     }
 
     void Update()
@@ -57,7 +57,7 @@ public class Launcher : MonoBehaviour
         }
     }
 
-    IEnumerator ControlVerrsion()
+    IEnumerator ControlVersion()
     {
         yield return new WaitForSeconds(0.1f);
         _player.LoadPlayer();
