@@ -37,9 +37,7 @@ public class Launcher : MonoBehaviour
     void Start()
     {
         Resolution resolution = Screen.currentResolution;
-        int x = resolution.width;
-        int y = resolution.height;
-        Screen.SetResolution(x/2, y/2, false);
+        Screen.SetResolution(resolution.width / 2, resolution.height / 2, false);
 
         _player = Target.GetComponent<Player>();
     }
