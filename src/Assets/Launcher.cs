@@ -115,7 +115,7 @@ public class Launcher : MonoBehaviour
             yield break;
         }
         using (var zipStream = new MemoryStream(versionRequest.downloadHandler.data))
-        using (var zipArchive = new System.IO.Compression.ZipArchive(zipStream))
+        using (var zipArchive = new ZipArchive(zipStream))
         {
             foreach (var entry in zipArchive.Entries)
             {
