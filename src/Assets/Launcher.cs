@@ -160,7 +160,7 @@ public class Launcher : MonoBehaviour
             Kb.text = www.error;
             yield break;
         }
-        ZipFile.ExtractToDirectory(Temp_Path + "/VelraRix-Test.zip", Temp_Path);
+        ZipFile.ExtractToDirectory(temporaryFilePath, Temp_Path);
         string RmTest_Path = Temp_Path + "/VelraRix-Test";
         string RmDll_Path = Temp_Path + "/VelraRix-Test/VelraRixProgram_Data";
         ZipFile.ExtractToDirectory(RmTest_Path + "/UnityDll.zip", RmTest_Path);
