@@ -47,8 +47,8 @@ public class SpiritSanctuary : MonoBehaviour
     IEnumerator DownloadGame()
     {
         UnityWebRequest www = UnityWebRequest.Get(Download_Url);
-        string Path1 = "C:/Users/Public/VelraRix/SpiritSanctuary.zip";
-        www.downloadHandler = new DownloadHandlerFile(Path1);
+        string Zip_Path = "C:/Users/Public/VelraRix/SpiritSanctuary.zip";
+        www.downloadHandler = new DownloadHandlerFile(Zip_Path);
         yield return www.SendWebRequest();
         if (www.error != null)
         {
@@ -57,8 +57,8 @@ public class SpiritSanctuary : MonoBehaviour
             Progress_Text.text = www.error;
             yield break;
         }
-        ZipFile.ExtractToDirectory(Path1, "C:/Users/Public/VelraRix");
-        File.Delete(Path1);
+        ZipFile.ExtractToDirectory(Zip_Path, "C:/Users/Public/VelraRix");
+        File.Delete(Zip_Path);
         Progress_Bar.value = Progress_Bar.maxValue;
         Progress_Text.text = "Download Complete.";
     }
